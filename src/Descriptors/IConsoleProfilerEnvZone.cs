@@ -1,0 +1,9 @@
+namespace JetBrains.dotTrace.ConsoleProfiler.Descriptors
+{
+	/// <summary>
+	/// The zone of the console profiler's environment.
+	/// </summary>
+	public interface IConsoleProfilerEnvZone
+	{
+	}
+}
