@@ -123,7 +123,7 @@ namespace JetBrains.Profiler.Util
 		[NotNull]
 		public static FileSystemPath BuildAbsolutePath([NotNull] string path)
 		{
-			return FileSystemPath.Parse(Path.GetFullPath(path));
+			return FileSystemPath.Parse(Path.GetFullPath(Path.Combine(Directory.GetCurrentDirectory(), path)));
 		}
 
 		/// <summary>

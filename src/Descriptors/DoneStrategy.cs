@@ -40,14 +40,14 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Descriptors
 				ExtractFileName(fileOrDirectoryPath, out mySaveSnapshotDirPath, out mySaveSnapshotName);
 			}
 
-    	// No name came from the path, so a temporary .dtp file name in the target directory is
-    	// used.
-    	if (mySaveSnapshotName == null)
-    		mySaveSnapshotName = Lifetimes.Using(lt => FileSystemDefinition.CreateTemporaryFile(lt, mySaveSnapshotDirPath, ".dtp").Name);
     	// A bare file name has no directory part; the current directory is used then.
     	if (mySaveSnapshotDirPath.IsNullOrEmpty())
     		mySaveSnapshotDirPath = FileSystemUtil.GetCurrentDirectory();
     	if (!mySaveSnapshotDirPath.ExistsDirectory) throw new ArgumentException(string.Format("The directory {0} doesn't exist", mySaveSnapshotDirPath.QuoteIfNeeded()));
+    	// No name came from the path, so a temporary .dtp file name in the target directory is
+    	// used.
+    	if (mySaveSnapshotName == null)
+    		mySaveSnapshotName = Lifetimes.Using(lt => FileSystemDefinition.CreateTemporaryFile(lt, mySaveSnapshotDirPath, ".dtp").Name);
 			var existing = mySaveSnapshotDirPath.Combine(mySaveSnapshotName);
 			// Refuses to overwrite an existing file, so setup fails before profiling starts.
 			if (existing.ExistsFile) throw new ArgumentException(string.Format("The file {0} already exists", existing.QuoteIfNeeded()));
@@ -112,11 +112,11 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Descriptors
 
 		/// <summary>
 		/// Paths ending in a delimiter, ".", or ".." name a directory, so no file name is split
-		/// off; fileNamePath then stays empty.
+		/// off; fileNamePath then stays null.
 		/// </summary>
 		private void ExtractFileName([CanBeNull] string sourcePath, [CanBeNull] out FileSystemPath directoryPath, [CanBeNull] out string fileNamePath)
 		{
-			fileNamePath = string.Empty;
+			fileNamePath = null;
 			directoryPath = null;
 			if (!string.IsNullOrEmpty(sourcePath))
 			{

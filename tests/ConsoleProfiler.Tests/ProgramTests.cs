@@ -72,6 +72,15 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Tests
 		}
 
 		[Theory]
+		[InlineData("")]
+		[InlineData("  ")]
+		public void EmptyOrBlankLocation_NamesSnapshotInCurrentDirectory(string location)
+		{
+			Assert.Equal(0, Run("/app=/bin/true", location).ExitCode);
+			Assert.Equal(".dtp", Path.GetExtension(Assert.Single(Directory.GetFiles(myDirectory))));
+		}
+
+		[Theory]
 		[InlineData("missing/run.dtp")]
 		[InlineData("missing/")]
 		public void RefusesMissingDirectory(string location)
