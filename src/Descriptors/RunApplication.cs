@@ -75,7 +75,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Descriptors
 					var parsed = new ProfileOptions(options);
 					consoleLogger.Debug = parsed.DebugLoging;
 					ProfileConfiguration config = null;
-					var doneStrategy = (DoneStrategy)null;
+					DoneStrategy doneStrategy = null;
 					if (parsed.XmlModeOption != null)
 					{
 						config = configurationBuilder.BuildConfigurationFromXml(parsed.XmlModeOption.ConfigPath);
@@ -120,11 +120,10 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Descriptors
 				}
 				catch (CommandLineException err)
 				{
-					var errorLogger = logger;
 					// Each line of a multi-line parse error is logged separately.
 					foreach (string line in err.Message.SplitByNewLine())
 					{
-						errorLogger.Error(line);
+						logger.Error(line);
 					}
 					exitCodeController.ExitCode = -1;
 				}
