@@ -19,7 +19,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Descriptors
 	/// </summary>
 	internal class DoneStrategy : IDoneStrategy
   {
-  	[NotNull] private const string DirectoryChar = "\\/:";
+  	[NotNull] private const string DirectoryDelimiters = "\\/:";
     [NotNull] private readonly ILogger myLogger;
     private int mySnapshotsTaken;
     [NotNull] private readonly FileSystemPath mySaveSnapshotDirPath;
@@ -112,11 +112,11 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Descriptors
 
 		/// <summary>
 		/// Paths ending in a delimiter, ".", or ".." name a directory, so no file name is split
-		/// off; fileNamePath then stays null.
+		/// off; fileName then stays null.
 		/// </summary>
-		private void ExtractFileName([CanBeNull] string sourcePath, [CanBeNull] out FileSystemPath directoryPath, [CanBeNull] out string fileNamePath)
+		private void ExtractFileName([CanBeNull] string sourcePath, [CanBeNull] out FileSystemPath directoryPath, [CanBeNull] out string fileName)
 		{
-			fileNamePath = null;
+			fileName = null;
 			directoryPath = null;
 			if (!string.IsNullOrEmpty(sourcePath))
 			{
@@ -125,11 +125,11 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Descriptors
 				sourcePath = sourcePath.Replace('"', '\\').Trim(' ', '\t');
 				directoryPath = FileSystemPathHelper.BuildAbsolutePath(sourcePath);
 				if (!directoryPath.IsNullOrEmpty()
-						&& !TestLastNameInPath(sourcePath, DirectoryChar, "")
-						&& !TestLastNameInPath(sourcePath, DirectoryChar, ".")
-						&& !TestLastNameInPath(sourcePath, DirectoryChar, ".."))
+						&& !TestLastNameInPath(sourcePath, DirectoryDelimiters, "")
+						&& !TestLastNameInPath(sourcePath, DirectoryDelimiters, ".")
+						&& !TestLastNameInPath(sourcePath, DirectoryDelimiters, ".."))
 				{
-					fileNamePath = directoryPath.Name;
+					fileName = directoryPath.Name;
 					directoryPath = directoryPath.Directory;
 				}
 			}
